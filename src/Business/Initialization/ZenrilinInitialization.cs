@@ -29,6 +29,7 @@ namespace Zenrilin.EPiServer.Commerce.Business.Initialization
             context.Services.AddTransient<IZenrilinClient, ZenrilinClient>();
             context.Services.AddTransient<IZenrilinOrderClient, ZenrilinOrderClient>();
             context.Services.AddTransient<ICommerceProductClient, CommerceProductsClient>();
+            context.Services.AddTransient<ICartUpdaterService, CartUpdaterService>();
         }
 
         public void Initialize(InitializationEngine context)
