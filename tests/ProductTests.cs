@@ -58,15 +58,15 @@ namespace Zenrilin.EPiServer.Commerce.Tests
         }
 
         [Fact]
-        public void SyncJobsSendTheDefaultMarketsProducts()
+        public void SyncJobSendsEveryMarketsProductsAndTheDemoTheDefaultMarkets()
         {
             lock (Host.Zenrilin.Products)
             {
                 Host.Zenrilin.Products.Clear();
             }
 
-            Assert.Equal("2 of 2 products sent to Zenrilin", new ZenrilinProductSyncJob().Execute());
-            Assert.Equal(new[] { "SHIRT", "SNEAKER" }, Host.Zenrilin.Products.Select(p => p.Id));
+            Assert.Equal("3 of 3 products sent to Zenrilin", new ZenrilinProductSyncJob().Execute());
+            Assert.Equal(new[] { "SHIRT en", "SNEAKER en", "SHIRT nb" }, Host.Zenrilin.Products.Select(p => $"{p.Id} {p.Language}"));
             Assert.Equal("2 of 2 products sent to Zenrilin", new ZenrilinProductSyncJobDemo().Execute());
         }
 

@@ -105,7 +105,7 @@ namespace Zenrilin.EPiServer.Commerce.Tests
         }
 
         [Fact]
-        public void MalformedMessagesFailAndFailedUpdatesStillComplete()
+        public void MalformedMessagesAndFailedUpdatesAreNotCompleted()
         {
             Start("true");
 
@@ -114,7 +114,7 @@ namespace Zenrilin.EPiServer.Commerce.Tests
             WaitUntilGone(failingUpdate);
 
             Assert.True(File.Exists(Path.Combine(_folder, "carts", "failed", "1.json")));
-            Assert.False(File.Exists(Path.Combine(_folder, "carts", "failed", "2.json")));
+            Assert.True(File.Exists(Path.Combine(_folder, "carts", "failed", "2.json")));
             Assert.False(File.Exists(failingUpdate));
         }
 

@@ -70,8 +70,9 @@ namespace Zenrilin.EPiServer.Commerce.Products
         }
         /// <summary>
         /// A null or blank marketId selects every market; any other value asks for that single
-        /// market. The response is set to OK with whatever products were gathered, and exceptions
-        /// from the services propagate to the caller instead of producing a non-OK response.
+        /// market, and one the market service does not know gives no products. The response is set
+        /// to OK with whatever products were gathered, and exceptions from the services propagate
+        /// to the caller instead of producing a non-OK response.
         /// </summary>
         public Models.Response<List<ZenrilinProduct>> GetProducts(string marketId = null)
         {
@@ -95,7 +96,7 @@ namespace Zenrilin.EPiServer.Commerce.Products
             // Markets that share a default language are merged, so the tree is read once per
             // language. For example, markets A and B with language en and market C with sv give en
             // -> [A, B] and sv -> [C], which means two walks of the catalog.
-            foreach (var market in markets)
+            foreach (var market in markets.Where(m => m != null))
             {
                 if (languagesAndMarkets.ContainsKey(market.DefaultLanguage.Name))
                 {
@@ -375,8 +376,8 @@ namespace Zenrilin.EPiServer.Commerce.Products
 
         /// <summary>
         /// Each reflected property is looked up by name in the content's Property collection, and
-        /// names with no entry there are skipped. Type is the text form of the property's data
-        /// type.
+        /// names with no entry or no value there are skipped. Type is the text form of the
+        /// property's data type.
         /// </summary>
         private List<ZenrilinMetaFieldProperty> CreateMetaFields<T>(T content, List<PropertyInfo> metaProperties) where T: EntryContentBase
         {
@@ -385,14 +386,12 @@ namespace Zenrilin.EPiServer.Commerce.Products
             {
                 foreach (var prop in metaProperties)
                 {
-                    if (content.Property[prop.Name] != null)
+                    if (content.Property[prop.Name]?.Value != null)
                     {
                         var textFieldProperty = new ZenrilinMetaFieldProperty();
                         var property = content.Property[prop.Name];
                         textFieldProperty.Name = property.Name;
                         textFieldProperty.Type = property.Type.ToString();
-                        // ToString is called directly on Value, so every matched entry must hold a
-                        // non-null value.
                         textFieldProperty.Value = property.Value.ToString();
                         metaFields.Add(textFieldProperty);
                     }

@@ -1,5 +1,5 @@
 /*
- * Runs an enabled-by-default scheduled job that fetches the DEFAULT market's products from the
+ * Runs an enabled-by-default scheduled job that fetches every market's products from the
  * registered ICommerceProductClient and sends them through a ProductClient configured by
  * ZenrilinEPiServerConfiguration. Execute returns the job's result text: the exception message if
  * the ProductClient constructor throws, an abort message if Stop set the flag, or otherwise the
@@ -48,7 +48,7 @@ namespace Zenrilin.EPiServer.Commerce.ScheduledJobs
             using (new HttpClient())
             {
                 var commerceClient = ServiceLocator.Current.GetInstance<ICommerceProductClient>();
-                var commerceProducts = commerceClient.GetProducts("DEFAULT").Value;
+                var commerceProducts = commerceClient.GetProducts().Value;
 
                 _totalNumberOfProducts = commerceProducts.Count;
 

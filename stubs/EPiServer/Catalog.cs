@@ -66,7 +66,7 @@ namespace EPiServer.Core
     }
 
     /// <summary>
-    /// A content item's properties by name: its content type's public properties that hold a value.
+    /// A content item's properties by name: its content type's public properties, with or without a value.
     /// </summary>
     public class PropertyDataCollection
     {
@@ -81,8 +81,8 @@ namespace EPiServer.Core
         {
             get
             {
-                var value = _owner.GetType().GetProperty(name)?.GetValue(_owner);
-                return value == null ? null : new PropertyData { Name = name, Type = MetaDataTypes.Of(value), Value = value };
+                var property = _owner.GetType().GetProperty(name);
+                return property == null ? null : new PropertyData { Name = name, Type = MetaDataTypes.Of(property.PropertyType), Value = property.GetValue(_owner) };
             }
         }
     }
@@ -102,9 +102,9 @@ namespace Mediachase.MetaDataPlus.Configurator
 
     internal static class MetaDataTypes
     {
-        public static MetaDataType Of(object value)
+        public static MetaDataType Of(Type type)
         {
-            switch (Type.GetTypeCode(value.GetType()))
+            switch (Type.GetTypeCode(Nullable.GetUnderlyingType(type) ?? type))
             {
                 case TypeCode.String: return MetaDataType.ShortString;
                 case TypeCode.Int32: case TypeCode.Int64: return MetaDataType.Integer;

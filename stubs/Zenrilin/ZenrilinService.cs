@@ -83,7 +83,7 @@ namespace Zenrilin.Service
                 var products = JsonConvert.DeserializeObject<List<ZenrilinProduct>>(body);
                 lock (Products)
                 {
-                    Products.RemoveAll(p => products.Any(n => n.Id == p.Id));
+                    Products.RemoveAll(p => products.Any(n => n.Id == p.Id && n.Language == p.Language));
                     Products.AddRange(products);
                 }
                 return 200;

@@ -75,7 +75,7 @@ namespace Zenrilin.EPiServer.Commerce.Business.Initialization
             var messageHandlerOptions = new MessageHandlerOptions(ExceptionReceivedHandler)
             {
                 MaxConcurrentCalls = 1,
-                AutoComplete = true
+                AutoComplete = false
             };
             _queueClient.RegisterMessageHandler(ProcessMessagesAsync, messageHandlerOptions);
         }
@@ -87,8 +87,8 @@ namespace Zenrilin.EPiServer.Commerce.Business.Initialization
             var zenrilinCart =
                 JsonConvert.DeserializeObject<ZenrilinCart>(Encoding.UTF8.GetString(message.Body));
 
-            // Failures in the cart update are only written to the console, so the message is still
-            // completed below.
+            // Failures in the cart update are written to the console and rethrown, so the message is
+            // not completed below and stays with the queue.
             try
             {
                 CartUpdateService.Service.HandleCartUpdate(zenrilinCart);
@@ -96,6 +96,7 @@ namespace Zenrilin.EPiServer.Commerce.Business.Initialization
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
 
             await _queueClient.CompleteAsync(message.SystemProperties.LockToken);
