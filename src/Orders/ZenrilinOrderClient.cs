@@ -80,9 +80,9 @@ namespace Zenrilin.EPiServer.Commerce.Orders
         {
             // Passes the optional billing address through to the mapping, where it takes
             // precedence over the first payment's address.
-            var omnimOrder = OrderMappings.ConvertToZenrilinOrder(order, billingAddress);
-            omnimOrder.OrderType = ZenrilinOrderType.ClickAndCollect.ToString();
-            return await _orderClient.AddOrderAsync(omnimOrder);
+            var zenrilinOrder = OrderMappings.ConvertToZenrilinOrder(order, billingAddress);
+            zenrilinOrder.OrderType = ZenrilinOrderType.ClickAndCollect.ToString();
+            return await _orderClient.AddOrderAsync(zenrilinOrder);
         }
 
         public async Task<Response<List<ZenrilinOrder>>> GetOrdersForCustomerAsync(string customerId)
