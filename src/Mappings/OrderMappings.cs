@@ -74,8 +74,7 @@ namespace Zenrilin.EPiServer.Commerce.Mappings
             {
                 result.OrderNumber = trackingNumber;
             }
-            var orderForm = GetOrderForm(order);
-            result.OrderForm = orderForm;
+            result.OrderForm = GetOrderForm(order);
             return result;
         }
 
@@ -90,8 +89,8 @@ namespace Zenrilin.EPiServer.Commerce.Mappings
             foreach (var propertyKey in extendedProperties.Properties.Keys)
             {
                 var key = propertyKey.ToString();
-                var valueanyobject = extendedProperties.Properties[propertyKey];
-                string value = valueanyobject == null ? null : valueanyobject.ToString();
+                var propertyValue = extendedProperties.Properties[propertyKey];
+                string value = propertyValue == null ? null : propertyValue.ToString();
                 var prop = new ZenrilinPropertyItem()
                 {
                     Key = key,
@@ -110,21 +109,21 @@ namespace Zenrilin.EPiServer.Commerce.Mappings
         /// </summary>
         private static ZenrilinOrderForm GetOrderForm(OrderGroup order)
         {
-            var firstOrDefault = order.OrderForms.FirstOrDefault();
+            var firstOrderForm = order.OrderForms.FirstOrDefault();
             var orderForm = new ZenrilinOrderForm()
             {
-                AuthorizedPaymentTotal = firstOrDefault.AuthorizedPaymentTotal,
-                CapturedPaymentTotal = firstOrDefault.CapturedPaymentTotal,
-                ShippingSubTotal = firstOrDefault.ShippingTotal,
-                HandlingTotal = firstOrDefault.HandlingTotal,
-                TaxTotal = firstOrDefault.TaxTotal,
-                DiscountAmount = firstOrDefault.DiscountAmount,
-                SubTotal = firstOrDefault.SubTotal,
-                Total = firstOrDefault.Total,
-                LineItems = GetLineItems(firstOrDefault.GetAllLineItems(), order.BillingCurrency),
+                AuthorizedPaymentTotal = firstOrderForm.AuthorizedPaymentTotal,
+                CapturedPaymentTotal = firstOrderForm.CapturedPaymentTotal,
+                ShippingSubTotal = firstOrderForm.ShippingTotal,
+                HandlingTotal = firstOrderForm.HandlingTotal,
+                TaxTotal = firstOrderForm.TaxTotal,
+                DiscountAmount = firstOrderForm.DiscountAmount,
+                SubTotal = firstOrderForm.SubTotal,
+                Total = firstOrderForm.Total,
+                LineItems = GetLineItems(firstOrderForm.GetAllLineItems(), order.BillingCurrency),
                 Shipments = GetShipments(order.GetFirstForm().Shipments, order.BillingCurrency, order.MarketId.Value),
-                Payments = GetPayments(firstOrDefault.Payments),
-                Properties = firstOrDefault.ToPropertyList()
+                Payments = GetPayments(firstOrderForm.Payments),
+                Properties = firstOrderForm.ToPropertyList()
             };
             return orderForm;
         }
