@@ -223,9 +223,9 @@ namespace Zenrilin.EPiServer.Commerce.Products
         {
             var zenrilinMainMetaFields = new List<ZenrilinMetaFieldProperty>();
             
-            foreach (var ov in zenrilinProductVariants)
+            foreach (var variant in zenrilinProductVariants)
             {
-                foreach (var metaField in ov.MainMetaFields)
+                foreach (var metaField in variant.MainMetaFields)
                 {
                     if (!zenrilinMainMetaFields.Exists(x =>
                         x.Name.Equals(metaField.Name) && x.Value.Equals(metaField.Value)))
@@ -246,9 +246,9 @@ namespace Zenrilin.EPiServer.Commerce.Products
             List<ZenrilinProduct> zenrilinProductVariants)
         {
             var zenrilinSecondaryMetaFields = new List<ZenrilinMetaFieldProperty>();
-            foreach (var ov in zenrilinProductVariants)
+            foreach (var variant in zenrilinProductVariants)
             {
-                foreach (var metaField in ov.SecondaryMetaFields)
+                foreach (var metaField in variant.SecondaryMetaFields)
                 {
                     if (!zenrilinSecondaryMetaFields.Exists(x =>
                         x.Name.Equals(metaField.Name) && x.Value.Equals(metaField.Value)))
@@ -328,12 +328,11 @@ namespace Zenrilin.EPiServer.Commerce.Products
         private List<ZenrilinProduct> GetVariants<T>(ProductContent product) where T : VariationContent
         {
             var variations = new List<ZenrilinProduct>();
-            var zenrilinVariant = new ZenrilinProduct();
             foreach (var variant in                    GetVariants<T>(
                 product.GetVariants(_relationRepository),
                 product.Language))
             {
-                zenrilinVariant = new ZenrilinProduct();
+                var zenrilinVariant = new ZenrilinProduct();
                 zenrilinVariant.Id = variant.Code;
                 zenrilinVariant.Name = variant.DisplayName;
                 zenrilinVariant.IsSku = true;
@@ -369,9 +368,9 @@ namespace Zenrilin.EPiServer.Commerce.Products
         {
             // Same selection as the main-field version, but filtered on
             // ZenrilinSecondaryMetaField.
-            var mainProperties = content.GetType().GetProperties()
+            var secondaryProperties = content.GetType().GetProperties()
                 .Where(p => p.GetCustomAttributes(typeof(ZenrilinSecondaryMetaField)).Any()).ToList();
-            return CreateMetaFields(content, mainProperties);
+            return CreateMetaFields(content, secondaryProperties);
         }
 
         /// <summary>
@@ -388,12 +387,12 @@ namespace Zenrilin.EPiServer.Commerce.Products
                 {
                     if (content.Property[prop.Name]?.Value != null)
                     {
-                        var textFieldProperty = new ZenrilinMetaFieldProperty();
+                        var metaField = new ZenrilinMetaFieldProperty();
                         var property = content.Property[prop.Name];
-                        textFieldProperty.Name = property.Name;
-                        textFieldProperty.Type = property.Type.ToString();
-                        textFieldProperty.Value = property.Value.ToString();
-                        metaFields.Add(textFieldProperty);
+                        metaField.Name = property.Name;
+                        metaField.Type = property.Type.ToString();
+                        metaField.Value = property.Value.ToString();
+                        metaFields.Add(metaField);
                     }
                 }
             }
