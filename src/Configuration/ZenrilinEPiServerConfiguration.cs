@@ -17,9 +17,9 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
         private static System.Collections.Specialized.NameValueCollection _appSettings;
 
         /// <summary>
-        /// Each key serves as both the appSettings name and the section's property name. It must
-        /// stay identical to the string in the matching ConfigurationProperty attribute, because
-        /// the indexer accepts only declared property names.
+        /// Each key serves as both the appSettings name and the section's property name. The
+        /// matching ConfigurationProperty attribute uses the same constant, because the indexer
+        /// accepts only declared property names.
         /// </summary>
         private const string ZenrilinEndpointUrlKey = "zenrilin:endpointUrl";
         private const string ZenrilinUserNameKey = "zenrilin:username";
@@ -47,7 +47,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
             this[EPiServerPasswordKey] = _appSettings[EPiServerPasswordKey];
         }
 
-        [ConfigurationProperty("zenrilin:endpointUrl", IsRequired = true)]
+        [ConfigurationProperty(ZenrilinEndpointUrlKey, IsRequired = true)]
         public string ZenrilinEndpointUrl
         {
             get
@@ -61,7 +61,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
             }
         }
 
-        [ConfigurationProperty("zenrilin:username", IsRequired = true)]
+        [ConfigurationProperty(ZenrilinUserNameKey, IsRequired = true)]
         public string ZenrilinUserName
         {
             get
@@ -74,7 +74,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
             }
         }
 
-        [ConfigurationProperty("zenrilin:token", IsRequired = true)]
+        [ConfigurationProperty(ZenrilinTokenKey, IsRequired = true)]
         public string ZenrilinToken
         {
             get
@@ -90,7 +90,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
         /// <summary>
         /// Has no setter, matching the read-only contract of IZenrilinEPiServerConfiguration.
         /// </summary>
-        [ConfigurationProperty("zenrilin:episerverEndpointUrl", IsRequired = true)]
+        [ConfigurationProperty(EPiServerEndpointUrlKey, IsRequired = true)]
         public string EPiServerEndpointUrl
         {
             get
@@ -99,7 +99,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
             }
         }
 
-        [ConfigurationProperty("zenrilin:episerverUsername", IsRequired = true)]
+        [ConfigurationProperty(EPiServerUsernameKey, IsRequired = true)]
         public string EPiServerUsername
         {
             get
@@ -108,7 +108,7 @@ namespace Zenrilin.EPiServer.Commerce.Configuration
             }
         }
 
-        [ConfigurationProperty("zenrilin:episerverPassword", IsRequired = true)]
+        [ConfigurationProperty(EPiServerPasswordKey, IsRequired = true)]
         public string EPiServerPassword
         {
             get
