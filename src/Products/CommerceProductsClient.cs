@@ -328,7 +328,7 @@ namespace Zenrilin.EPiServer.Commerce.Products
         private List<ZenrilinProduct> GetVariants<T>(ProductContent product) where T : VariationContent
         {
             var variations = new List<ZenrilinProduct>();
-            foreach (var variant in                    GetVariants<T>(
+            foreach (var variant in GetVariants<T>(
                 product.GetVariants(_relationRepository),
                 product.Language))
             {
